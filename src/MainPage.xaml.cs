@@ -15,7 +15,7 @@ using System.Windows.Media;
 using BeautyAttention.Settings;
 using System.Linq;
 using System.Windows.Media.Imaging;
-using Microsoft.Xna.Framework.Media;
+using BeautyAttention.Utilities;
 
 namespace BeautyAttention
 {
@@ -261,14 +261,14 @@ namespace BeautyAttention
                 if (result == MessageBoxResult.OK)
                 {                  
                     var requestTemp = Controller.BackgroundDownloadZipFileToIsoStorage(App.MainPageViewModel.SelectedAlbum.AlbumLink, fileName);
-                    // A null result leaves any earlier request in place, and the check below then
-                    // uses that one.
+                    // A null result (queue full or refused) ties nothing to this album, so an earlier
+                    // request kept for another album is left alone.
                     if (requestTemp != null)
                     {
                         transferRequest = requestTemp;
                     }
 
-                    if (transferRequest != null)
+                    if (requestTemp != null)
                     {                        
                         // The request id is stored so a later visit can tell whether the kept
                         // request belongs to this album.

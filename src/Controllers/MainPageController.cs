@@ -50,11 +50,14 @@ namespace BeautyAttention.Controllers
             WebClient wc = new WebClient();
             wc.DownloadStringCompleted += (sender, args) =>
             {
-                // On cancel or error the handler returns without hiding the progress indicator, so
-                // it stays visible.
-                if (args.Cancelled) return;
-
-                if (args.Error != null) return;
+                // On cancel or error the progress indicator is hidden before returning, so it does not
+                // stay visible.
+                if (args.Cancelled || args.Error != null)
+                {
+                    SystemTray.ProgressIndicator.IsIndeterminate = false;
+                    SystemTray.ProgressIndicator.IsVisible = false;
+                    return;
+                }
 
                 // The same response text is parsed three times, once each for album, artist and
                 // photos.
@@ -106,7 +109,7 @@ namespace BeautyAttention.Controllers
                 // Only the cover download is given the success callback, so when the cover is
                 // missing the caller is notified after it is saved, not when the thumbnails
                 // finish.
-                string albumCoverUrl = string.Format("Photos/{0}/Cover.jpg", downloadAlbum.AlbumId.ToString());
+                string albumCoverUrl = string.Format("Photos/{0}/cover.jpg", downloadAlbum.AlbumId.ToString());
                 if (!storageFile.FileExists(albumCoverUrl))
                 {
                     DownloadFileToIsoStorage(downloadAlbum.BackgroundImgLink, albumCoverUrl, downloadSuccessCallback, null);

@@ -1,10 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Data.Linq.Mapping;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
@@ -13,7 +10,6 @@ using System.IO;
 using Microsoft.Phone.BackgroundTransfer;
 using Microsoft.Phone.Data.Linq.Mapping;
 using System.Security.Cryptography;
-using Coding4Fun.Phone.Controls;
 
 namespace BeautyAttention.Models
 {

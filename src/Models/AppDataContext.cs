@@ -1,5 +1,4 @@
 using System.Data.Linq;
-using Microsoft.Phone.Data.Linq.Attributes;
 
 namespace BeautyAttention.Models
 {

@@ -1,7 +1,6 @@
 using BeautyAttention.Models;
 using System.Collections.ObjectModel;
 using System.Windows;
-using System.Windows.Media.Animation;
 using System.IO.IsolatedStorage;
 
 namespace BeautyAttention.SampleData

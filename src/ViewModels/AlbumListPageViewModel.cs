@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Xml.Linq;
 using BeautyAttention.Models;
-using Microsoft.Phone.Data.Linq;
 using Microsoft.Phone.Shell;
 
 namespace BeautyAttention.ViewModels
