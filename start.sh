@@ -4,7 +4,7 @@
 # With --offline the feed is not started, to try the app with the feed unreachable.
 set -e
 cd "$(dirname "$0")"
-dotnet build BeautyAttention.slnx -nologo -v quiet
+dotnet build BeautyAttention.slnx -nologo -v quiet -clp:ErrorsOnly
 port=${FEED_PORT:-5080}
 if [ "$1" != "--offline" ]; then
   dotnet stubs/PhotoFeed/bin/Debug/net10.0/PhotoFeed.dll --Port "$port" &

@@ -75,7 +75,7 @@ namespace System.Windows.Media.Imaging
 
         public override string ToString()
         {
-            return UriSource != null ? UriSource.OriginalString : (Length < 0 ? "(no picture)" : Length + " bytes");
+            return UriSource != null ? UriSource.OriginalString : (Length < 0 ? "(no picture)" : "picture of " + Length + " bytes");
         }
     }
 }
