@@ -4,6 +4,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Phone;
@@ -34,11 +35,22 @@ namespace BeautyAttention.Tests
             Image(data, "artists/1.jpg");
             Image(data, "artists/2.jpg");
             _server = FeedServer.Create(data, "http://127.0.0.1:0");
+            // A test closes the gate to hold album zips back while it looks at a download in progress.
+            _server.Use(async (context, next) =>
+            {
+                if (context.Request.Path.Value.EndsWith(".zip"))
+                {
+                    ZipGate.Wait(TimeSpan.FromSeconds(30));
+                }
+                await next();
+            });
             _server.StartAsync().Wait();
             Address = _server.Urls.First();
         }
 
         public string Address { get; private set; }
+
+        public readonly ManualResetEventSlim ZipGate = new ManualResetEventSlim(true);
 
         private static XElement Artist(int id, string nameTC)
         {
@@ -120,6 +132,20 @@ namespace BeautyAttention.Tests
             Match match = Regex.Match(Screen, @"\[(\d+)\][^\n]*" + Regex.Escape(text));
             Assert.True(match.Success, "nothing to tap for '" + text + "' on\n" + Screen);
             return Input(match.Groups[1].Value);
+        }
+
+        /// <summary>
+        /// Shows the screen again until it holds the text, as a user waits for a background download.
+        /// </summary>
+        public string WaitFor(string text)
+        {
+            for (int i = 0; i < 100 && !Screen.Contains(text); i++)
+            {
+                Thread.Sleep(100);
+                Input(string.Empty);
+            }
+            Assert.Contains(text, Screen);
+            return Screen;
         }
 
         public string Input(string line)

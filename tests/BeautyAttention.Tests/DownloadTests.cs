@@ -1,0 +1,163 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using BeautyAttention.Models;
+using Microsoft.Phone.BackgroundTransfer;
+using Xunit;
+
+namespace BeautyAttention.Tests
+{
+    [Collection("phone")]
+    public class DownloadTests
+    {
+        private readonly Feed _feed;
+
+        public DownloadTests(Feed feed)
+        {
+            _feed = feed;
+        }
+
+        private static bool Downloaded(int albumId)
+        {
+            using (AppDataContext db = new AppDataContext("Data Source=isostore:/appDB.sdf"))
+            {
+                return db.Albums.Single(a => a.AlbumId == albumId).AlbumDownloaded;
+            }
+        }
+
+        [Fact]
+        public void DownloadAskedForTheSizeQueuesTheZipAndUnpacksItOnCompletion()
+        {
+            using (Phone phone = new Phone(_feed, fullLicense: true))
+            {
+                string size = phone.OnUI(() => App.MainPageViewModel.SelectedAlbum.AlbumFileSize);
+                Assert.EndsWith("KB", size);
+                Assert.Contains("這個圖集的大小為" + size, phone.Tap("download album"));
+                phone.Input("cancel");
+                Assert.Empty(BackgroundTransferService.Requests);
+                _feed.ZipGate.Reset();
+                try
+                {
+                    phone.Tap("download album");
+                    string screen = phone.Input("ok");
+                    Assert.Contains("progress: 0 / 100", screen);
+                    Assert.Contains("download album (disabled)", screen);
+                    BackgroundTransferRequest request = BackgroundTransferService.Requests.Single();
+                    Assert.Equal(request.RequestId, phone.OnUI(() => App.MainPageViewModel.SelectedAlbum.RequestId));
+                }
+                finally
+                {
+                    _feed.ZipGate.Set();
+                }
+                phone.WaitFor("== PhotoThumbPage ==");
+                Assert.True(Phone.Storage.FileExists("Photos/3/album.zip"));
+                Assert.True(phone.OnUI(() => Downloaded(3)));
+                Assert.True(Phone.Storage.FileExists("photos/3/album/02.jpg"));
+                Assert.True(Phone.Storage.FileExists("photos/3/album/thumb/02.jpg"));
+                Assert.Empty(BackgroundTransferService.Requests);
+            }
+        }
+
+        [Fact]
+        public void StoredZipIsUnpackedWithoutDownloadAndThumbnailsOpenTheWholeAlbum()
+        {
+            using (Phone phone = new Phone(_feed, fullLicense: true))
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+                using (Stream file = Phone.Storage.CreateFile("Photos/3/album.zip"))
+                using (ZipArchive zip = new ZipArchive(file, ZipArchiveMode.Create))
+                {
+                    foreach (string name in new[] { "album/01.jpg", "album/02.jpg", "album/03.jpg", "album/thumb/01.jpg", "album/thumb/02.jpg", "album/thumb/03.jpg", "../climb.jpg" })
+                    {
+                        using (StreamWriter writer = new StreamWriter(zip.CreateEntry(name).Open()))
+                        {
+                            writer.Write("picture " + name);
+                        }
+                    }
+                }
+                string screen = phone.Tap("download album");
+                Assert.StartsWith("== PhotoThumbPage ==", screen);
+                Assert.False(Phone.Storage.FileExists("photos/climb.jpg"));
+                Assert.Empty(BackgroundTransferService.Requests);
+                Assert.Contains("青山美嘉", screen);
+                Assert.Contains("05/03/2012", screen);
+                Assert.Equal(3, screen.Split('\n').Count(line => line.Contains("] image: picture of 26 bytes")));
+                Assert.Contains("image: photos/3/album/02.jpg", phone.Input("2"));
+                Assert.Contains("image: photos/3/album/03.jpg", phone.Tap("next"));
+                Assert.Contains("image: photos/3/album/01.jpg", phone.Tap("next"));
+            }
+        }
+
+        [Fact]
+        public void DownloadManagerFinishesATransferCompletedElsewhere()
+        {
+            using (Phone phone = new Phone(_feed, fullLicense: true))
+            {
+                Assert.Contains("There are no downloads.", phone.Tap("downloads"));
+                phone.Input("back");
+                _feed.ZipGate.Reset();
+                try
+                {
+                    phone.Tap("download album");
+                    phone.Input("ok");
+                    phone.Tap("about");
+                }
+                finally
+                {
+                    _feed.ZipGate.Set();
+                }
+                Assert.True(SpinWait.SpinUntil(() => BackgroundTransferService.Requests.Single().TransferStatus == TransferStatus.Completed, 10000));
+                phone.Input("back");
+                Assert.False(phone.OnUI(() => Downloaded(3)));
+                Assert.Contains("There are no downloads.", phone.Tap("downloads"));
+                Assert.True(Phone.Storage.FileExists("Photos/3/album.zip"));
+                Assert.True(phone.OnUI(() => Downloaded(3)));
+                Assert.Empty(BackgroundTransferService.Requests);
+            }
+        }
+
+        [Theory]
+        [InlineData("cancel")]
+        [InlineData("cancel all")]
+        public void DownloadManagerCancelsTransfers(string button)
+        {
+            using (Phone phone = new Phone(_feed, fullLicense: true))
+            {
+                _feed.ZipGate.Reset();
+                try
+                {
+                    phone.Tap("download album");
+                    phone.Input("ok");
+                    Assert.Contains("Photos/3/album.zip", phone.Tap("downloads"));
+                    Assert.Contains("There are no downloads.", phone.Tap(button));
+                    Assert.Empty(BackgroundTransferService.Requests);
+                }
+                finally
+                {
+                    _feed.ZipGate.Set();
+                }
+            }
+        }
+
+        [Fact]
+        public void DownloadedAlbumIsListedAndShownWithoutAFetch()
+        {
+            using (Phone phone = new Phone(_feed, fullLicense: true))
+            {
+                phone.Tap("download album");
+                phone.Input("ok");
+                phone.WaitFor("== PhotoThumbPage ==");
+                phone.Input("back");
+                phone.Tap("browse");
+                phone.Input("3");
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+                string screen = phone.Tap("browse");
+                Assert.Contains("downloaded\n[1] 青山美嘉\n    05/03", screen);
+                Assert.Contains("05/03", phone.Input("1"));
+                Assert.Equal(3, phone.OnUI(() => App.MainPageViewModel.SelectedAlbum.AlbumId));
+            }
+        }
+    }
+}
