@@ -31,9 +31,23 @@ namespace PhotoFeed
             app.MapGet("/beauty/album/all/", () => Xml(new XElement("beauty", Albums(root).Select(ListItem))));
             app.MapGet("/beauty/album/latest/", () => Xml(AlbumDocument(root, Albums(root).First())));
             app.MapGet("/beauty/album/{id:int}/", (int id) =>
-                Find(root, id) is XElement a ? Xml(AlbumDocument(root, a)) : Results.NotFound());
+            {
+                XElement album = Find(root, id);
+                if (album == null)
+                {
+                    return Results.NotFound();
+                }
+                return Xml(AlbumDocument(root, album));
+            });
             app.MapGet("/beauty/zip/{id:int}.zip", (int id) =>
-                Find(root, id) is XElement a ? Results.File(Zip(root, a), "application/zip") : Results.NotFound());
+            {
+                XElement album = Find(root, id);
+                if (album == null)
+                {
+                    return Results.NotFound();
+                }
+                return Results.File(Zip(root, album), "application/zip");
+            });
             return app;
         }
 
@@ -99,16 +113,18 @@ namespace PhotoFeed
         private static byte[] Zip(string root, XElement album)
         {
             string dir = Path.Combine(root, "albums", (string)album.Attribute("id"), "album");
-            using MemoryStream stream = new MemoryStream();
-            using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            using (MemoryStream stream = new MemoryStream())
             {
-                foreach (string file in album.Elements("photo").Select(p => (string)p.Attribute("file")))
+                using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
                 {
-                    zip.CreateEntryFromFile(Path.Combine(dir, file), "album/" + file);
-                    zip.CreateEntryFromFile(Path.Combine(dir, "thumb", file), "album/thumb/" + file);
+                    foreach (string file in album.Elements("photo").Select(p => (string)p.Attribute("file")))
+                    {
+                        zip.CreateEntryFromFile(Path.Combine(dir, file), "album/" + file);
+                        zip.CreateEntryFromFile(Path.Combine(dir, "thumb", file), "album/thumb/" + file);
+                    }
                 }
+                return stream.ToArray();
             }
-            return stream.ToArray();
         }
 
         private static string Size(long bytes)

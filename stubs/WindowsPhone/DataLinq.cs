@@ -30,7 +30,14 @@ namespace System.Data.Linq.Mapping
         public bool IsPrimaryKey { get; set; }
         public bool IsDbGenerated { get; set; }
         public string DbType { get; set; }
-        public bool CanBeNull { get; set; } = true;
+
+        private bool _canBeNull = true;
+        public bool CanBeNull
+        {
+            get { return _canBeNull; }
+            set { _canBeNull = value; }
+        }
+
         public AutoSync AutoSync { get; set; }
     }
 }
@@ -136,7 +143,7 @@ namespace System.Data.Linq
     public sealed class Table<T> : IQueryable<T>, ITable where T : class
     {
         private static readonly PropertyInfo[] _columns = typeof(T).GetProperties().Where(p => p.IsDefined(typeof(ColumnAttribute))).ToArray();
-        private static readonly string _name = typeof(T).GetCustomAttribute<TableAttribute>()?.Name ?? typeof(T).Name;
+        private static readonly string _name = TableName();
         private readonly List<T> _rows = new List<T>();
         private readonly List<T> _pending = new List<T>();
         private readonly IQueryable<T> _query;
@@ -146,22 +153,40 @@ namespace System.Data.Linq
             _query = _rows.AsQueryable();
         }
 
-        string ITable.Name => _name;
+        string ITable.Name
+        {
+            get { return _name; }
+        }
 
-        public Type ElementType => typeof(T);
+        public Type ElementType
+        {
+            get { return typeof(T); }
+        }
 
-        public Expression Expression => _query.Expression;
+        public Expression Expression
+        {
+            get { return _query.Expression; }
+        }
 
-        public IQueryProvider Provider => _query.Provider;
+        public IQueryProvider Provider
+        {
+            get { return _query.Provider; }
+        }
 
         public void InsertOnSubmit(T entity)
         {
             _pending.Add(entity);
         }
 
-        public IEnumerator<T> GetEnumerator() => _query.GetEnumerator();
+        public IEnumerator<T> GetEnumerator()
+        {
+            return _query.GetEnumerator();
+        }
 
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
 
         void ITable.Load(IEnumerable<XElement> rows)
         {
@@ -199,6 +224,16 @@ namespace System.Data.Linq
             return new XElement("Table", new XAttribute("Name", _name),
                 _rows.Select(r => new XElement("Row",
                     _columns.Where(p => p.GetValue(r) != null).Select(p => new XElement(p.Name, p.GetValue(r))))));
+        }
+
+        private static string TableName()
+        {
+            TableAttribute table = typeof(T).GetCustomAttribute<TableAttribute>();
+            if (table != null && table.Name != null)
+            {
+                return table.Name;
+            }
+            return typeof(T).Name;
         }
 
         private static object ReadValue(XElement e, Type type)

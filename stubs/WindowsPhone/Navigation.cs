@@ -15,30 +15,10 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri)
-        {
-            Content = content;
-            Uri = uri;
-        }
-
-        public object Content { get; private set; }
-
-        public Uri Uri { get; private set; }
     }
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            Uri = uri;
-            Exception = exception;
-        }
-
-        public Uri Uri { get; private set; }
-
-        public Exception Exception { get; private set; }
-
-        public bool Handled { get; set; }
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
@@ -123,24 +103,23 @@ namespace Microsoft.Phone.Controls
 
         public void GoBack()
         {
-            SynchronizationContext.Current.Post(delegate { Show(_backStack.Pop(), null, null); }, null);
+            SynchronizationContext.Current.Post(delegate { Show(_backStack.Pop(), false); }, null);
         }
 
         private void NavigateNow(Uri source)
         {
             string[] parts = source.OriginalString.Split('?');
-            Type pageType = null;
+            Type pageType;
             try
             {
                 Assembly app = Application.Current.GetType().Assembly;
                 pageType = app.GetType(XamlLoader.ReadResource(app, parts[0].TrimStart('/')).Attribute(XamlLoader.XamlNs + "Class").Value);
             }
-            catch (FileNotFoundException ex)
+            catch (FileNotFoundException)
             {
-                NavigationFailedEventArgs failed = new NavigationFailedEventArgs(source, ex);
                 if (NavigationFailed != null)
                 {
-                    NavigationFailed(this, failed);
+                    NavigationFailed(this, new NavigationFailedEventArgs());
                 }
                 return;
             }
@@ -155,23 +134,23 @@ namespace Microsoft.Phone.Controls
                     page.NavigationContext.QueryString[Uri.UnescapeDataString(kv[0])] = Uri.UnescapeDataString(kv.Length > 1 ? kv[1] : string.Empty);
                 }
             }
-            Show(page, Content as Page, source);
+            Show(page, true);
         }
 
         /// <summary>
-        /// Leaves the current page (kept on the back stack when pushTo is given) and shows the new one.
+        /// Leaves the current page, kept on the back stack when going forward, and shows the new one.
         /// </summary>
-        private void Show(Page page, Page pushTo, Uri source)
+        private void Show(Page page, bool forward)
         {
             Page old = Content as Page;
-            NavigationEventArgs args = new NavigationEventArgs(page, source);
+            NavigationEventArgs args = new NavigationEventArgs();
             if (old != null)
             {
                 old.RaiseNavigatedFrom(args);
-            }
-            if (pushTo != null)
-            {
-                _backStack.Push(pushTo);
+                if (forward)
+                {
+                    _backStack.Push(old);
+                }
             }
             Content = page;
             page.RaiseNavigatedTo(args);

@@ -11,7 +11,6 @@ namespace Microsoft.Phone.Shell
 
     public class ActivatedEventArgs : EventArgs
     {
-        public bool IsApplicationInstancePreserved { get; internal set; }
     }
 
     public class DeactivatedEventArgs : EventArgs
@@ -51,7 +50,7 @@ namespace Microsoft.Phone.Shell
         {
             if (Activated != null)
             {
-                Activated(this, new ActivatedEventArgs { IsApplicationInstancePreserved = true });
+                Activated(this, new ActivatedEventArgs());
             }
         }
 

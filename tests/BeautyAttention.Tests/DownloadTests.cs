@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -157,6 +158,43 @@ namespace BeautyAttention.Tests
                 Assert.Contains("downloaded\n[1] 青山美嘉\n    05/03", screen);
                 Assert.Contains("05/03", phone.Input("1"));
                 Assert.Equal(3, phone.OnUI(() => App.MainPageViewModel.SelectedAlbum.AlbumId));
+            }
+        }
+
+        [Fact]
+        public void RefusedDownloadLeavesTheAlbumWithoutAnOlderRequest()
+        {
+            using (Phone phone = new Phone(_feed, fullLicense: true))
+            {
+                phone.Tap("download album");
+                phone.Input("ok");
+                phone.WaitFor("== PhotoThumbPage ==");
+                phone.Input("back");
+                phone.Tap("browse");
+                phone.Input("3");
+                _feed.ZipGate.Reset();
+                try
+                {
+                    // The queue is full, so the album's request is refused.
+                    for (int i = 0; i < 5; i++)
+                    {
+                        BackgroundTransferRequest queued = new BackgroundTransferRequest(new Uri("http://app.photofeed.example/beauty/zip/2.zip"));
+                        queued.DownloadLocation = new Uri("shared/transfers/queued" + i + ".zip", UriKind.Relative);
+                        BackgroundTransferService.Add(queued);
+                    }
+                    phone.Tap("download album");
+                    Assert.Contains("The maximum number of background file transfer requests", phone.Input("ok"));
+                    Assert.DoesNotContain("downloading", phone.Input("ok"));
+                    Assert.Null(phone.OnUI(() => App.MainPageViewModel.SelectedAlbum.RequestId));
+                }
+                finally
+                {
+                    foreach (BackgroundTransferRequest request in BackgroundTransferService.Requests)
+                    {
+                        BackgroundTransferService.Remove(request);
+                    }
+                    _feed.ZipGate.Set();
+                }
             }
         }
     }
