@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
 using System.Threading;
 using BeautyAttention.Models;
 using Microsoft.Phone.BackgroundTransfer;
@@ -66,7 +65,7 @@ namespace BeautyAttention.Tests
         {
             using (Phone phone = new Phone(_feed, fullLicense: true))
             {
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+                Phone.GoOffline();
                 using (Stream file = Phone.Storage.CreateFile("Photos/3/album.zip"))
                 using (ZipArchive zip = new ZipArchive(file, ZipArchiveMode.Create))
                 {
@@ -142,18 +141,26 @@ namespace BeautyAttention.Tests
             }
         }
 
+        /// <summary>
+        /// Downloads the newest album (3) to the end, then picks the oldest (1) from the feed's list.
+        /// </summary>
+        private static void DownloadNewestThenPickOldest(Phone phone)
+        {
+            phone.Tap("download album");
+            phone.Input("ok");
+            phone.WaitFor("== PhotoThumbPage ==");
+            phone.Input("back");
+            phone.Tap("browse");
+            phone.Input("3");
+        }
+
         [Fact]
         public void DownloadedAlbumIsListedAndShownWithoutAFetch()
         {
             using (Phone phone = new Phone(_feed, fullLicense: true))
             {
-                phone.Tap("download album");
-                phone.Input("ok");
-                phone.WaitFor("== PhotoThumbPage ==");
-                phone.Input("back");
-                phone.Tap("browse");
-                phone.Input("3");
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+                DownloadNewestThenPickOldest(phone);
+                Phone.GoOffline();
                 string screen = phone.Tap("browse");
                 Assert.Contains("downloaded\n[1] 青山美嘉\n    05/03", screen);
                 Assert.Contains("05/03", phone.Input("1"));
@@ -166,12 +173,7 @@ namespace BeautyAttention.Tests
         {
             using (Phone phone = new Phone(_feed, fullLicense: true))
             {
-                phone.Tap("download album");
-                phone.Input("ok");
-                phone.WaitFor("== PhotoThumbPage ==");
-                phone.Input("back");
-                phone.Tap("browse");
-                phone.Input("3");
+                DownloadNewestThenPickOldest(phone);
                 _feed.ZipGate.Reset();
                 try
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using BeautyAttention.Models;
 using Xunit;
 
@@ -70,7 +69,7 @@ namespace BeautyAttention.Tests
                 Assert.Contains("image: Photos/3/preview.jpg", phone.Tap("preview"));
                 Assert.True(Phone.Storage.FileExists("Photos/3/preview.jpg"));
                 phone.Input("back");
-                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+                Phone.GoOffline();
                 Assert.Contains("image: Photos/3/preview.jpg", phone.Tap("preview"));
             }
         }

@@ -102,12 +102,24 @@ namespace BeautyAttention.Tests
                     BackgroundTransferService.Remove(request);
                 }
             }
-            WebRequest.DefaultWebProxy = new WebProxy(offline ? "http://127.0.0.1:9" : feed.Address);
+            WebRequest.DefaultWebProxy = new WebProxy(feed.Address);
+            if (offline)
+            {
+                GoOffline();
+            }
             LicenseInformation.TestFullLicense = fullLicense;
             Device = PhoneDevice.Start(typeof(App).Assembly);
         }
 
         public PhoneDevice Device { get; private set; }
+
+        /// <summary>
+        /// Sends the app's traffic to a closed port, as when the feed can't be reached.
+        /// </summary>
+        public static void GoOffline()
+        {
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
+        }
 
         public static IsolatedStorageFile Storage
         {
