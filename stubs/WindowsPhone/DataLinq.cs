@@ -21,7 +21,6 @@ namespace System.Data.Linq.Mapping
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class TableAttribute : Attribute
     {
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
@@ -48,8 +47,6 @@ namespace Microsoft.Phone.Data.Linq.Mapping
     public sealed class IndexAttribute : Attribute
     {
         public string Columns { get; set; }
-        public string Name { get; set; }
-        public bool IsUnique { get; set; }
     }
 }
 
@@ -143,7 +140,7 @@ namespace System.Data.Linq
     public sealed class Table<T> : IQueryable<T>, ITable where T : class
     {
         private static readonly PropertyInfo[] _columns = typeof(T).GetProperties().Where(p => p.IsDefined(typeof(ColumnAttribute))).ToArray();
-        private static readonly string _name = TableName();
+        private static readonly string _name = typeof(T).Name;
         private readonly List<T> _rows = new List<T>();
         private readonly List<T> _pending = new List<T>();
         private readonly IQueryable<T> _query;
@@ -224,16 +221,6 @@ namespace System.Data.Linq
             return new XElement("Table", new XAttribute("Name", _name),
                 _rows.Select(r => new XElement("Row",
                     _columns.Where(p => p.GetValue(r) != null).Select(p => new XElement(p.Name, p.GetValue(r))))));
-        }
-
-        private static string TableName()
-        {
-            TableAttribute table = typeof(T).GetCustomAttribute<TableAttribute>();
-            if (table != null && table.Name != null)
-            {
-                return table.Name;
-            }
-            return typeof(T).Name;
         }
 
         private static object ReadValue(XElement e, Type type)
