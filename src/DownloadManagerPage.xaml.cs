@@ -48,6 +48,17 @@ namespace BeautyAttention
             UpdateUI();
         }
 
+        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            // The watched requests are released with the page, so a page no longer shown handles no
+            // more transfers; OnNavigatedTo watches them again.
+            foreach (Album album in downloadingAlbums)
+            {
+                album.transferRequest.Dispose();
+            }
+            base.OnNavigatedFrom(e);
+        }
+
         private void InitialTransferStatusCheck()
         {
             UpdateRequestsList();
@@ -128,21 +139,16 @@ namespace BeautyAttention
                 // transfer was successful
                 if (transfer.StatusCode == 200 || transfer.StatusCode == 206)
                 {
-                    // Remove the transfer request in order to make room in the 
-                    // queue for more transfers. Transfers are not automatically
-                    // removed by the system.
-                    RemoveTransferRequest(transfer.RequestId);
-
-
                     // The downloaded file is moved to the path kept in the request's Tag
                     using (var isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         // The request's Tag holds the final path. An existing file there is
-                        // deleted first because MoveFile does not overwrite.
+                        // deleted first because MoveFile does not overwrite, but only while the
+                        // download is there to replace it: the main page may have moved it already.
                         String filepath = transfer.Tag;
                         try
                         {
-                            if (isolatedStorage.FileExists(filepath))
+                            if (isolatedStorage.FileExists(filepath) && isolatedStorage.FileExists(transfer.DownloadLocation.OriginalString))
                             {
                                 isolatedStorage.DeleteFile(filepath);
                             }
@@ -152,6 +158,13 @@ namespace BeautyAttention
                             Album downloadedAlbum = App.MainPageViewModel.GetAlbumByRequestId(transfer.RequestId);
                             downloadedAlbum.AlbumDownloaded = true;
                             App.MainPageViewModel.SaveChangesToDB();
+
+                            // Remove the transfer request in order to make room in the 
+                            // queue for more transfers. Transfers are not automatically
+                            // removed by the system. It is removed only once the file is in
+                            // place and the album flagged, so a failed move is tried again on
+                            // the next visit.
+                            RemoveTransferRequest(transfer.RequestId);
                         }
                         catch (Exception ex)
                         {
@@ -174,8 +187,9 @@ namespace BeautyAttention
         {
             if (transferRequests != null)
             {
-                // Dispose of the background transfer requests to free their resources.
-                foreach (BackgroundTransferRequest transferRequest in transferRequests)
+                // Dispose of the background transfer requests to free their resources. Those
+                // watched for an album keep their handlers until the page is left.
+                foreach (BackgroundTransferRequest transferRequest in transferRequests.Except(downloadingAlbums.Select(album => album.transferRequest)))
                 {
                     transferRequest.Dispose();
                 }
@@ -205,7 +219,7 @@ namespace BeautyAttention
         private void UpdateUI()
         {
             // The requests are fetched again as new objects, so the list shows current status and
-            // progress. This runs on every progress event.
+            // progress, while the watched ones stay. This runs on every progress event.
             UpdateRequestsList();
             
             // Update the main UI

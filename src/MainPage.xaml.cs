@@ -103,6 +103,7 @@ namespace BeautyAttention
                     if (transferRequest.RequestId != App.MainPageViewModel.SelectedAlbum.RequestId)
                     {
                         transferRequest.Dispose();
+                        transferRequest = null;
                     }
                 }
                 LoadAlbum();
@@ -194,6 +195,7 @@ namespace BeautyAttention
                         fileUtils.SaveStreamToIsoStore(unzipper.GetFileStream(fFileName), string.Format("photos/{0}/", App.MainPageViewModel.SelectedAlbum.AlbumId) + fFileName);
                     }
                 }
+                _Storestream.Dispose();
             }
 
 
@@ -310,9 +312,9 @@ namespace BeautyAttention
 
         private void transfer_TransferStatusChanged(object sender, BackgroundTransferEventArgs e)
         {
-            // Events that arrive while another page is shown are dropped, including completion, so
-            // the file move then does not run here.
-            if (isfocusInThisPage)
+            // While another page is shown, completion is still handled here as long as the request's
+            // album is the selected one; otherwise the download manager finishes it.
+            if (isfocusInThisPage || e.Request.RequestId == App.MainPageViewModel.SelectedAlbum.RequestId)
             {
                 ProcessTransfer(e.Request);
                 UpdateUI();
@@ -330,7 +332,11 @@ namespace BeautyAttention
         private void UpdateUI()
         {   
             //計算百分比            
-            App.MainPageViewModel.SelectedAlbum.DownloadPercent = Convert.ToInt32((double)transferRequest.BytesReceived / (double)transferRequest.TotalBytesToReceive * 100);
+            // The total is unknown (-1) or zero until the response says its length.
+            if (transferRequest.TotalBytesToReceive > 0)
+            {
+                App.MainPageViewModel.SelectedAlbum.DownloadPercent = Convert.ToInt32((double)transferRequest.BytesReceived / (double)transferRequest.TotalBytesToReceive * 100);
+            }
         }
 
         private void RemoveTransferRequest(string transferID)
@@ -356,11 +362,8 @@ namespace BeautyAttention
                 case TransferStatus.Completed:
                     // If the status code of a completed transfer is 200 or 206, the
                     // transfer was successful
-                    if (transfer.StatusCode < 400)
+                    if (transfer.StatusCode == 200 || transfer.StatusCode == 206)
                     {
-                        //清除transferRequest
-                        RemoveTransferRequest(transfer.RequestId);
-
                         var isoFile = IsolatedStorageFile.GetUserStoreForApplication(); // Get the reference to the isolated storage
                         try
                         {
@@ -381,6 +384,11 @@ namespace BeautyAttention
                             // downloaded without its zip in place.
                             App.MainPageViewModel.SelectedAlbum.AlbumDownloaded = true;
                             App.MainPageViewModel.SaveChangesToDB();
+
+                            //清除transferRequest
+                            // Removed only once the zip is in place, so a failed move leaves the
+                            // request for the download manager to finish.
+                            RemoveTransferRequest(transfer.RequestId);
                                                        
                             //驗證圖片
                             DownloadAlbumZipSuccessCallback();

@@ -27,7 +27,8 @@ namespace BeautyAttention
             ShowCurrentPhoto();
         }
 
-        // The view model raises no change events, so the image is set again after each move.
+        // The view model notifies SelectedIndex but not CurrentPhoto, so the image is set again
+        // after each move.
         private void ShowCurrentPhoto()
         {
             PhotoImage.Source = App.PhotoViewModel.CurrentPhoto;

@@ -131,6 +131,7 @@ namespace BeautyAttention.Controllers
                         downloadSuccessCallback();
                     }
                 }
+                storageFile.Dispose();
             };
 
             if (albumId == null)
@@ -199,7 +200,7 @@ namespace BeautyAttention.Controllers
                         select new Photo()
                         {
                             Id = Int32.Parse(xmlPhotoSetting.Element("id").Value),
-                            PhotoId = Int32.Parse(xmlPhotoSetting.Element("artist_id").Value),
+                            PhotoId = Int32.Parse(xmlPhotoSetting.Element("id").Value),
                             AlbumId = Int32.Parse(xmlPhotoSetting.Element("album_id").Value),
                             DisplayOrder = Int32.Parse(xmlPhotoSetting.Element("displayOrder").Value),
                             OriginalFilePath = xmlPhotoSetting.Element("originalFilePath").Value,
@@ -232,10 +233,15 @@ namespace BeautyAttention.Controllers
                     SystemTray.ProgressIndicator.IsVisible = false;
                 }
 
-                // On cancel or error nothing is saved and neither callback runs.
-                if (args.Cancelled) return;
-
-                if (args.Error != null) return;
+                // On cancel or error nothing is saved and only the fail callback runs.
+                if (args.Cancelled || args.Error != null)
+                {
+                    if (downloadFailCallback != null)
+                    {
+                        downloadFailCallback();
+                    }
+                    return;
+                }
 
                 fu.SaveStreamToIsoStore(args.Result, filenameWithPath);
 

@@ -106,7 +106,7 @@ namespace BeautyAttention.ViewModels
                                 NameJP = xmlAlbumSetting.Element("nameJP").Value,
                                 NameSC = xmlAlbumSetting.Element("nameSC").Value,
                                 NameTC = xmlAlbumSetting.Element("nameTC").Value,
-                                PlaceOfBirth = xmlAlbumSetting.Element("dateOfBirth").Value
+                                PlaceOfBirth = xmlAlbumSetting.Element("placeOfBirth").Value
                             }
                         };
             return query.ToList();

@@ -10,10 +10,9 @@ namespace BeautyAttention.ViewModels
 {
     /// <summary>
     /// Holds the photo list and position for the full photo view. Next and previous wrap around at
-    /// both ends. The class does not declare INotifyPropertyChanged, so bindings may not receive
-    /// its change events.
+    /// both ends.
     /// </summary>
-    public class PhotoViewPageViewModel
+    public class PhotoViewPageViewModel : INotifyPropertyChanged
     {
         public int _selectedIndex;
         ObservableCollection<Photo> _photoList = new ObservableCollection<Photo>();

@@ -82,7 +82,7 @@ namespace PhotoFeed
         {
             return new XElement("album", Copy(album, "id"), new XElement("artist_id", (string)album.Attribute("artist")),
                 new XElement("previewImgThumbLink", Host + "/beauty/files/albums/" + (string)album.Attribute("id") + "/previewThumb.jpg"),
-                new XElement("pubDate", PubDate(album)), Copy(ArtistOf(album), "dateOfBirth", "nameEN", "nameJP", "nameSC", "nameTC"));
+                new XElement("pubDate", PubDate(album)), Copy(ArtistOf(album), "dateOfBirth", "nameEN", "nameJP", "nameSC", "nameTC", "placeOfBirth"));
         }
 
         private static XElement AlbumDocument(string root, XElement album)

@@ -91,12 +91,10 @@ namespace BeautyAttention.Tests
         }
 
         [Fact]
-        public void DownloadManagerFinishesATransferCompletedElsewhere()
+        public void DownloadFinishedOnAnotherPageIsUnpackedForItsAlbum()
         {
             using (Phone phone = new Phone(_feed, fullLicense: true))
             {
-                Assert.Contains("There are no downloads.", phone.Tap("downloads"));
-                phone.Input("back");
                 _feed.ZipGate.Reset();
                 try
                 {
@@ -108,13 +106,86 @@ namespace BeautyAttention.Tests
                 {
                     _feed.ZipGate.Set();
                 }
-                Assert.True(SpinWait.SpinUntil(() => BackgroundTransferService.Requests.Single().TransferStatus == TransferStatus.Completed, 10000));
-                phone.Input("back");
-                Assert.False(phone.OnUI(() => Downloaded(3)));
-                Assert.Contains("There are no downloads.", phone.Tap("downloads"));
+                Assert.True(SpinWait.SpinUntil(() => !BackgroundTransferService.Requests.Any(), 10000));
+                phone.Input(string.Empty);
+                Assert.True(phone.OnUI(() => Downloaded(3)));
+                Assert.True(Phone.Storage.FileExists("photos/3/album/02.jpg"));
+                Assert.StartsWith("== AboutPage ==", phone.Screen);
+                Assert.DoesNotContain("download album (disabled)", phone.Input("back"));
+            }
+        }
+
+        /// <summary>
+        /// The download manager finishes the newest album's transfer, opened after or before it completes. When the
+        /// user has picked another album meanwhile, the main page has let the request go; else both pages see it.
+        /// </summary>
+        [Theory]
+        [InlineData(true, false)]
+        [InlineData(true, true)]
+        [InlineData(false, true)]
+        public void DownloadManagerFinishesATransfer(bool pickAnotherAlbum, bool openBeforeCompletion)
+        {
+            using (Phone phone = new Phone(_feed, fullLicense: true))
+            {
+                _feed.ZipGate.Reset();
+                try
+                {
+                    phone.Tap("download album");
+                    phone.Input("ok");
+                    if (pickAnotherAlbum)
+                    {
+                        phone.Tap("browse");
+                        phone.Input("3");
+                    }
+                    if (openBeforeCompletion)
+                    {
+                        Assert.Contains("Photos/3/album.zip", phone.Tap("downloads"));
+                    }
+                }
+                finally
+                {
+                    _feed.ZipGate.Set();
+                }
+                if (openBeforeCompletion)
+                {
+                    phone.WaitFor("There are no downloads.");
+                }
+                else
+                {
+                    Assert.True(SpinWait.SpinUntil(() => BackgroundTransferService.Requests.Single().TransferStatus == TransferStatus.Completed, 10000));
+                    phone.Input(string.Empty);
+                    Assert.False(phone.OnUI(() => Downloaded(3)));
+                    Assert.Contains("There are no downloads.", phone.Tap("downloads"));
+                }
                 Assert.True(Phone.Storage.FileExists("Photos/3/album.zip"));
                 Assert.True(phone.OnUI(() => Downloaded(3)));
                 Assert.Empty(BackgroundTransferService.Requests);
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void FailedDownloadLeavesTheAlbumNotDownloaded(bool zipMissing)
+        {
+            using (Phone phone = new Phone(_feed, fullLicense: true))
+            {
+                if (zipMissing)
+                {
+                    // The feed answers 404 with an empty body, so the total size is zero.
+                    phone.OnUI(() => App.MainPageViewModel.SelectedAlbum.AlbumLink = "http://app.photofeed.example/beauty/zip/9.zip");
+                }
+                else
+                {
+                    // The transfer can't reach the feed and completes with status code 0.
+                    Phone.GoOffline();
+                }
+                phone.Tap("download album");
+                phone.Input("ok");
+                Assert.True(SpinWait.SpinUntil(() => BackgroundTransferService.Requests.Single().TransferStatus == TransferStatus.Completed, 10000));
+                phone.Input(string.Empty);
+                Assert.False(phone.OnUI(() => Downloaded(3)));
+                Assert.False(Phone.Storage.FileExists("Photos/3/album.zip"));
             }
         }
 

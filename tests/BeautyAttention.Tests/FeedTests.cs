@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using BeautyAttention.Models;
 using Xunit;
@@ -28,6 +29,7 @@ namespace BeautyAttention.Tests
                 Assert.True(Phone.Storage.FileExists("Photos/3/albumThumb.jpg"));
                 Assert.True(Phone.Storage.FileExists("Photos/3/cover.jpg"));
                 Assert.Equal(new[] { 1, 2, 3 }, phone.OnUI(() => App.ThumbViewModel.PhotoList.Select(p => p.DisplayOrder).ToArray()));
+                Assert.Equal(new[] { 31, 32, 33 }, phone.OnUI(() => App.ThumbViewModel.PhotoList.Select(p => p.PhotoId).ToArray()));
                 Assert.Equal("青山美嘉", phone.OnUI(() => App.ThumbViewModel.Title));
                 Assert.Equal("05/03/2012", phone.OnUI(() => App.ThumbViewModel.Subtitle));
             }
@@ -53,6 +55,8 @@ namespace BeautyAttention.Tests
                 string screen = phone.Tap("browse");
                 Assert.StartsWith("== AlbumListPage ==", screen);
                 Assert.Equal(3, screen.Split('\n').Count(line => line.StartsWith("[") && !line.Contains("app bar")));
+                Assert.Equal(new[] { "Taipei", "Taipei", "Taipei" }, phone.OnUI(() =>
+                    ((AlbumListPage)((App)App.Current).RootFrame.Content).ViewModel.OnlineAlbumList.Select(a => a.AlbumArtist.PlaceOfBirth).ToArray()));
                 phone.Input("3");
                 Assert.StartsWith("== MainPage ==", phone.Screen);
                 Assert.Equal(1, phone.OnUI(() => App.MainPageViewModel.SelectedAlbum.AlbumId));
@@ -86,7 +90,14 @@ namespace BeautyAttention.Tests
                 });
                 phone.Input(string.Empty);
                 Assert.Contains("image: photos/3/album/03.jpg", phone.Screen);
+                string changed = null;
+                phone.OnUI(() =>
+                {
+                    ((INotifyPropertyChanged)App.PhotoViewModel).PropertyChanged += (sender, e) => changed = e.PropertyName;
+                    return true;
+                });
                 Assert.Contains("image: photos/3/album/01.jpg", phone.Tap("next"));
+                Assert.Equal("SelectedIndex", changed);
                 Assert.Contains("image: photos/3/album/03.jpg", phone.Tap("previous"));
                 Assert.Contains("image: photos/3/album/02.jpg", phone.Tap("previous"));
                 Assert.StartsWith("== PhotoViewHelpPage ==", phone.Tap("help"));
