@@ -54,7 +54,7 @@ namespace BeautyAttention
             // more transfers; OnNavigatedTo watches them again.
             foreach (Album album in downloadingAlbums)
             {
-                album.transferRequest.Dispose();
+                album.TransferRequest.Dispose();
             }
             base.OnNavigatedFrom(e);
         }
@@ -74,7 +74,7 @@ namespace BeautyAttention
 
                 if (tempAlbum != null)
                 {
-                    tempAlbum.transferRequest = transfer;
+                    tempAlbum.TransferRequest = transfer;
                     downloadingAlbums.Add(tempAlbum);
                     transfer.TransferStatusChanged += new EventHandler<BackgroundTransferEventArgs>(transfer_TransferStatusChanged);
                     // Only requests tied to an album get these handlers. Progress of the others is
@@ -189,7 +189,7 @@ namespace BeautyAttention
             {
                 // Dispose of the background transfer requests to free their resources. Those
                 // watched for an album keep their handlers until the page is left.
-                foreach (BackgroundTransferRequest transferRequest in transferRequests.Except(downloadingAlbums.Select(album => album.transferRequest)))
+                foreach (BackgroundTransferRequest transferRequest in transferRequests.Except(downloadingAlbums.Select(album => album.TransferRequest)))
                 {
                     transferRequest.Dispose();
                 }

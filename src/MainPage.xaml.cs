@@ -23,7 +23,7 @@ namespace BeautyAttention
     {
         private BackgroundTransferRequest transferRequest;                        
         private MainPageController Controller { get; set; }
-        private bool isfocusInThisPage = false;
+        private bool isFocusInThisPage = false;
         private bool TileScheduleRunning = false;
         private ShellTileSchedule DefaultTileSchedule = new ShellTileSchedule();
         private MarketplaceDetailTask _marketPlaceDetailTask = new MarketplaceDetailTask();
@@ -93,7 +93,7 @@ namespace BeautyAttention
         
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            isfocusInThisPage = true;
+            isFocusInThisPage = true;
             if (App.MainPageViewModel.SelectedAlbum != null)
             {
                 // A request kept for a different album is released so its progress cannot be
@@ -113,7 +113,7 @@ namespace BeautyAttention
 
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
-            isfocusInThisPage = false;
+            isFocusInThisPage = false;
             base.OnNavigatedFrom(e);
         }
 
@@ -175,27 +175,27 @@ namespace BeautyAttention
                 var fileUtils = new FileUtils();
 
                 string fileName = string.Format("Photos/{0}/album.zip", App.MainPageViewModel.SelectedAlbum.AlbumId.ToString());
-                IsolatedStorageFileStream _Storestream = isolatedStorage.OpenFile(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
-                UnZipper unzipper = new UnZipper(_Storestream);
+                IsolatedStorageFileStream zipStream = isolatedStorage.OpenFile(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                UnZipper unzipper = new UnZipper(zipStream);
 
-                string[] filenamesinzip = unzipper.FileNamesInZip.ToArray();
+                string[] fileNamesInZip = unzipper.FileNamesInZip.ToArray();
 
-                foreach (string fFileName in filenamesinzip)
+                foreach (string fileNameInZip in fileNamesInZip)
                 {
                     // Entries that are rooted, carry a drive colon or climb with ".." are skipped
                     // so nothing is written outside the album folder.
-                    if (!IsEntryInsideFolder(fFileName))
+                    if (!IsEntryInsideFolder(fileNameInZip))
                     {
                         continue;
                     }
                     // Files already present are kept, so running this again only adds missing
                     // entries.
-                    if (!isolatedStorage.FileExists(string.Format("photos/{0}/", App.MainPageViewModel.SelectedAlbum.AlbumId) + fFileName))
+                    if (!isolatedStorage.FileExists(string.Format("photos/{0}/", App.MainPageViewModel.SelectedAlbum.AlbumId) + fileNameInZip))
                     {
-                        fileUtils.SaveStreamToIsoStore(unzipper.GetFileStream(fFileName), string.Format("photos/{0}/", App.MainPageViewModel.SelectedAlbum.AlbumId) + fFileName);
+                        fileUtils.SaveStreamToIsoStore(unzipper.GetFileStream(fileNameInZip), string.Format("photos/{0}/", App.MainPageViewModel.SelectedAlbum.AlbumId) + fileNameInZip);
                     }
                 }
-                _Storestream.Dispose();
+                zipStream.Dispose();
             }
 
 
@@ -314,7 +314,7 @@ namespace BeautyAttention
         {
             // While another page is shown, completion is still handled here as long as the request's
             // album is the selected one; otherwise the download manager finishes it.
-            if (isfocusInThisPage || e.Request.RequestId == App.MainPageViewModel.SelectedAlbum.RequestId)
+            if (isFocusInThisPage || e.Request.RequestId == App.MainPageViewModel.SelectedAlbum.RequestId)
             {
                 ProcessTransfer(e.Request);
                 UpdateUI();
@@ -323,7 +323,7 @@ namespace BeautyAttention
 
         void transfer_TransferProgressChanged(object sender, BackgroundTransferEventArgs e)
         {
-            if (isfocusInThisPage)
+            if (isFocusInThisPage)
             {
                 UpdateUI();
             }
@@ -395,7 +395,7 @@ namespace BeautyAttention
                             
                             // Another check, because the download can finish after the user has
                             // left the page; navigating from a hidden page would fail.
-                            if (isfocusInThisPage)
+                            if (isFocusInThisPage)
                             {
                                 DownloadPanel.Visibility = Visibility.Collapsed;
                                 DownloadButton.IsEnabled = true;

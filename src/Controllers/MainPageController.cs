@@ -94,25 +94,25 @@ namespace BeautyAttention.Controllers
 
                 // Each image is fetched only when its file is missing, so later opens of the same
                 // album use the cached copies.
-                string artistThumbUrl = string.Format("Artists/{0}/artistThumb.jpg", downloadAlbum.ArtistId.ToString());
-                if (!storageFile.FileExists(artistThumbUrl))
+                string artistThumbPath = string.Format("Artists/{0}/artistThumb.jpg", downloadAlbum.ArtistId.ToString());
+                if (!storageFile.FileExists(artistThumbPath))
                 {
-                    DownloadFileToIsoStorage(downloadAlbum.AlbumArtist.PhotoImgLink, artistThumbUrl, null, null);
+                    DownloadFileToIsoStorage(downloadAlbum.AlbumArtist.PhotoImgLink, artistThumbPath, null, null);
                 }
 
-                string albumThumbUrl = string.Format("Photos/{0}/albumThumb.jpg", downloadAlbum.AlbumId.ToString());
-                if (!storageFile.FileExists(albumThumbUrl))
+                string albumThumbPath = string.Format("Photos/{0}/albumThumb.jpg", downloadAlbum.AlbumId.ToString());
+                if (!storageFile.FileExists(albumThumbPath))
                 {
-                    DownloadFileToIsoStorage(downloadAlbum.PreviewImgThumbLink, albumThumbUrl, null, null);
+                    DownloadFileToIsoStorage(downloadAlbum.PreviewImgThumbLink, albumThumbPath, null, null);
                 }
 
                 // Only the cover download is given the success callback, so when the cover is
                 // missing the caller is notified after it is saved, not when the thumbnails
                 // finish.
-                string albumCoverUrl = string.Format("Photos/{0}/cover.jpg", downloadAlbum.AlbumId.ToString());
-                if (!storageFile.FileExists(albumCoverUrl))
+                string albumCoverPath = string.Format("Photos/{0}/cover.jpg", downloadAlbum.AlbumId.ToString());
+                if (!storageFile.FileExists(albumCoverPath))
                 {
-                    DownloadFileToIsoStorage(downloadAlbum.BackgroundImgLink, albumCoverUrl, downloadSuccessCallback, null);
+                    DownloadFileToIsoStorage(downloadAlbum.BackgroundImgLink, albumCoverPath, downloadSuccessCallback, null);
                     // SelectedAlbum is set right away even though the cover is still downloading.
                     App.MainPageViewModel.SelectedAlbum = downloadAlbum;
                 }
@@ -153,17 +153,17 @@ namespace BeautyAttention.Controllers
         private Artist ParseArtistSettingString(string albumSettingString)
         {
             XDocument xdoc = XDocument.Parse(albumSettingString);
-            var query = from xmlAlbumSetting in xdoc.Descendants("artist")
+            var query = from xmlArtistSetting in xdoc.Descendants("artist")
                         select new Artist()
                         {
-                            ArtistId = Int32.Parse(xmlAlbumSetting.Element("id").Value),
-                            DateOfBirth = xmlAlbumSetting.Element("dateOfBirth").Value,
-                            NameEN = xmlAlbumSetting.Element("nameEN").Value,
-                            NameJP = xmlAlbumSetting.Element("nameJP").Value,
-                            NameSC = xmlAlbumSetting.Element("nameSC").Value,
-                            NameTC = xmlAlbumSetting.Element("nameTC").Value,
-                            PhotoImgLink = xmlAlbumSetting.Element("photoImgLink").Value,
-                            PlaceOfBirth = xmlAlbumSetting.Element("placeOfBirth").Value,
+                            ArtistId = Int32.Parse(xmlArtistSetting.Element("id").Value),
+                            DateOfBirth = xmlArtistSetting.Element("dateOfBirth").Value,
+                            NameEN = xmlArtistSetting.Element("nameEN").Value,
+                            NameJP = xmlArtistSetting.Element("nameJP").Value,
+                            NameSC = xmlArtistSetting.Element("nameSC").Value,
+                            NameTC = xmlArtistSetting.Element("nameTC").Value,
+                            PhotoImgLink = xmlArtistSetting.Element("photoImgLink").Value,
+                            PlaceOfBirth = xmlArtistSetting.Element("placeOfBirth").Value,
                         };
             return query.ToArray()[0];
         }

@@ -353,10 +353,10 @@ namespace BeautyAttention.Models
                 // Comparing formatted strings matches on calendar day only, so the time of day is
                 // ignored. The year is part of the string, so the same day in an earlier year is
                 // not "today". A past PubDate on day 7 of month 4 shows as 07/04.
-                string ablumDate = string.Format("{0:dd/MM/yyyy}", PubDate);
+                string albumDate = string.Format("{0:dd/MM/yyyy}", PubDate);
                 string thisDate = string.Format("{0:dd/MM/yyyy}", DateTime.Today);
 
-                if (ablumDate == thisDate)
+                if (albumDate == thisDate)
                     return "today";
                 else
                     return string.Format("{0:dd/MM}", PubDate);
@@ -383,7 +383,7 @@ namespace BeautyAttention.Models
         /// Not a [Column]. DownloadManagerPage sets it at runtime to the live request for this
         /// album.
         /// </summary>
-        public BackgroundTransferRequest transferRequest { get; set; }
+        public BackgroundTransferRequest TransferRequest { get; set; }
 
         /// <summary>
         /// Returns the same instance, so the call can be chained or used inside a query projection.

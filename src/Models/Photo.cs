@@ -187,7 +187,7 @@ namespace BeautyAttention.Models
         {
             get
             {
-                BitmapImage _mapImage = new BitmapImage();
+                BitmapImage bitmap = new BitmapImage();
 
                 using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                 {
@@ -195,10 +195,10 @@ namespace BeautyAttention.Models
                     {
                         // SetSource must run before the stream is disposed at the end of the using
                         // block.
-                        _mapImage.SetSource(isoStream);
+                        bitmap.SetSource(isoStream);
                     }
                 }
-                return _mapImage;
+                return bitmap;
             }
         }
 
@@ -210,16 +210,16 @@ namespace BeautyAttention.Models
         {
             get
             {
-                BitmapImage _mapImage = new BitmapImage();
+                BitmapImage bitmap = new BitmapImage();
 
                 using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     using (IsolatedStorageFileStream isoStream = isoStore.OpenFile(OriginalFilePath, FileMode.Open, FileAccess.Read))
                     {
-                        _mapImage.SetSource(isoStream);
+                        bitmap.SetSource(isoStream);
                     }
                 }
-                return _mapImage;
+                return bitmap;
             }
         }
 

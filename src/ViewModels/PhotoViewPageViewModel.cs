@@ -14,7 +14,7 @@ namespace BeautyAttention.ViewModels
     /// </summary>
     public class PhotoViewPageViewModel : INotifyPropertyChanged
     {
-        public int _selectedIndex;
+        private int _selectedIndex;
         ObservableCollection<Photo> _photoList = new ObservableCollection<Photo>();
 
         public ObservableCollection<Photo> PhotoList
@@ -85,18 +85,18 @@ namespace BeautyAttention.ViewModels
         {
             get
             {
-                int PhotoIndex;
+                int photoIndex;
                 // With 5 photos, index 4 wraps to 0; with one photo, next and previous are both
                 // the current one. An empty list throws.
                 if (SelectedIndex == PhotoList.Count - 1)
                 {
-                    PhotoIndex = 0;
+                    photoIndex = 0;
                 }
                 else
                 {
-                    PhotoIndex = SelectedIndex + 1;
+                    photoIndex = SelectedIndex + 1;
                 }
-                Uri ImageUri = new Uri(PhotoList[PhotoIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
+                Uri ImageUri = new Uri(PhotoList[photoIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
                 return ImageUri;
             }
         }
@@ -105,16 +105,16 @@ namespace BeautyAttention.ViewModels
         {
             get
             {
-                int PhotoIndex;
+                int photoIndex;
                 if (SelectedIndex == 0)
                 {
-                    PhotoIndex = PhotoList.Count - 1;
+                    photoIndex = PhotoList.Count - 1;
                 }
                 else
                 {
-                    PhotoIndex = SelectedIndex - 1;
+                    photoIndex = SelectedIndex - 1;
                 }
-                Uri ImageUri = new Uri(PhotoList[PhotoIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
+                Uri ImageUri = new Uri(PhotoList[photoIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
                 return ImageUri;
             }
         }
