@@ -37,7 +37,7 @@ namespace BeautyAttention
                 MainPageController c = new MainPageController();
                 // The album id goes to the controller, and the callback returns to the main page
                 // once the album setting is fetched.
-                c.GetAlbumSetting((int?)((sender as ListBox).SelectedItem as Album).AlbumId, (GetAlbumSettingSuccessCallback));
+                c.GetAlbumSetting(((sender as ListBox).SelectedItem as Album).AlbumId, GetAlbumSettingSuccessCallback);
             }
         }
 

@@ -151,15 +151,15 @@ namespace BeautyAttention
         {                     
             // The preview is shown through the photo viewer as a one-item list, so index 0 is the
             // only valid position.
-            App.MainPageViewModel.SelectedAlbum.PreviewImgFilePath = string.Format("Photos/{0}/preview.jpg", App.MainPageViewModel.SelectedAlbum.AlbumId.ToString());
+            App.MainPageViewModel.SelectedAlbum.PreviewImgFilePath = string.Format("Photos/{0}/preview.jpg", App.MainPageViewModel.SelectedAlbum.AlbumId);
             App.PhotoViewModel.PhotoList = new ObservableCollection<Photo>();
             App.PhotoViewModel.PhotoList.Add(new Photo
             {
                 OriginalFileName = "preview.jpg",
-                OriginalFilePath = string.Format("Photos/{0}/preview.jpg", App.MainPageViewModel.SelectedAlbum.AlbumId.ToString())
+                OriginalFilePath = string.Format("Photos/{0}/preview.jpg", App.MainPageViewModel.SelectedAlbum.AlbumId)
             });
 
-            this.NavigationService.Navigate(new Uri(string.Format("/PhotoViewPage.xaml?selectedIndex=0"), UriKind.Relative));
+            this.NavigationService.Navigate(new Uri("/PhotoViewPage.xaml?selectedIndex=0", UriKind.Relative));
             return true;            
         }
 
@@ -168,13 +168,13 @@ namespace BeautyAttention
             IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
 
             //驗證圖片
-            if (isolatedStorage.FileExists(string.Format("Photos/{0}/album.zip", App.MainPageViewModel.SelectedAlbum.AlbumId.ToString()))
+            if (isolatedStorage.FileExists(string.Format("Photos/{0}/album.zip", App.MainPageViewModel.SelectedAlbum.AlbumId))
                 && !isolatedStorage.FileExists(App.ThumbViewModel.PhotoList[0].OriginalFilePath))
             {
                 //解壓photo
                 var fileUtils = new FileUtils();
 
-                string fileName = string.Format("Photos/{0}/album.zip", App.MainPageViewModel.SelectedAlbum.AlbumId.ToString());
+                string fileName = string.Format("Photos/{0}/album.zip", App.MainPageViewModel.SelectedAlbum.AlbumId);
                 IsolatedStorageFileStream zipStream = isolatedStorage.OpenFile(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                 UnZipper unzipper = new UnZipper(zipStream);
 
@@ -223,7 +223,7 @@ namespace BeautyAttention
         private void PreviewButton_Click(object sender, RoutedEventArgs e)
         {
             IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
-            string fileName = string.Format("Photos/{0}/preview.jpg", App.MainPageViewModel.SelectedAlbum.AlbumId.ToString());
+            string fileName = string.Format("Photos/{0}/preview.jpg", App.MainPageViewModel.SelectedAlbum.AlbumId);
             // A stored preview is reused without downloading again.
             if (!isolatedStorage.FileExists(fileName))
             {
@@ -252,7 +252,7 @@ namespace BeautyAttention
             }
 
             IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication();
-            string fileName = string.Format("Photos/{0}/album.zip", App.MainPageViewModel.SelectedAlbum.AlbumId.ToString());
+            string fileName = string.Format("Photos/{0}/album.zip", App.MainPageViewModel.SelectedAlbum.AlbumId);
             //下載側寫file
             if (!isolatedStorage.FileExists(fileName))
             {
@@ -266,12 +266,8 @@ namespace BeautyAttention
                     // A null result (queue full or refused) ties nothing to this album, so an earlier
                     // request kept for another album is left alone.
                     if (requestTemp != null)
-                    {
-                        transferRequest = requestTemp;
-                    }
-
-                    if (requestTemp != null)
                     {                        
+                        transferRequest = requestTemp;
                         // The request id is stored so a later visit can tell whether the kept
                         // request belongs to this album.
                         App.MainPageViewModel.SelectedAlbum.RequestId = transferRequest.RequestId;
@@ -295,7 +291,7 @@ namespace BeautyAttention
                 DownloadButton.IsEnabled = true;
                 // A stored zip is unpacked before navigating, so the thumbnails find their files.
                 DownloadAlbumZipSuccessCallback();
-                this.NavigationService.Navigate(new Uri(string.Format("/PhotoThumbPage.xaml"), UriKind.Relative));                
+                this.NavigationService.Navigate(new Uri("/PhotoThumbPage.xaml", UriKind.Relative));                
             }
         }
 
@@ -335,7 +331,7 @@ namespace BeautyAttention
             // The total is unknown (-1) or zero until the response says its length.
             if (transferRequest.TotalBytesToReceive > 0)
             {
-                App.MainPageViewModel.SelectedAlbum.DownloadPercent = Convert.ToInt32((double)transferRequest.BytesReceived / (double)transferRequest.TotalBytesToReceive * 100);
+                App.MainPageViewModel.SelectedAlbum.DownloadPercent = Convert.ToInt32((double)transferRequest.BytesReceived / transferRequest.TotalBytesToReceive * 100);
             }
         }
 
@@ -399,7 +395,7 @@ namespace BeautyAttention
                             {
                                 DownloadPanel.Visibility = Visibility.Collapsed;
                                 DownloadButton.IsEnabled = true;
-                                this.NavigationService.Navigate(new Uri(string.Format("/PhotoThumbPage.xaml"), UriKind.Relative));
+                                this.NavigationService.Navigate(new Uri("/PhotoThumbPage.xaml", UriKind.Relative));
                             }
                         }
                         finally
@@ -416,7 +412,7 @@ namespace BeautyAttention
 
         private void AboutButton_Click(object sender, EventArgs e)
         {
-            this.NavigationService.Navigate(new Uri(string.Format("/AboutPage.xaml"), UriKind.Relative));   
+            this.NavigationService.Navigate(new Uri("/AboutPage.xaml", UriKind.Relative));   
         }
     }
 }

@@ -47,7 +47,7 @@ namespace BeautyAttention
                 // selected index lines up with the photo it opens.
                 App.PhotoViewModel.PhotoList = App.ThumbViewModel.PhotoList;
 
-                this.NavigationService.Navigate(new Uri(string.Format("/PhotoViewPage.xaml?selectedIndex={0}", ThumbListBox.SelectedIndex.ToString()), UriKind.Relative));                
+                this.NavigationService.Navigate(new Uri(string.Format("/PhotoViewPage.xaml?selectedIndex={0}", ThumbListBox.SelectedIndex), UriKind.Relative));                
             }
         }      
     }

@@ -63,7 +63,7 @@ namespace BeautyAttention.Controllers
                 iso.CreateDirectory(dirName);
             }
 
-            if (iso.FileExists(fileName) == true)
+            if (iso.FileExists(fileName))
             {
                 iso.DeleteFile(fileName);
             }

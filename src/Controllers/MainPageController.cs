@@ -61,7 +61,7 @@ namespace BeautyAttention.Controllers
 
                 // The same response text is parsed three times, once each for album, artist and
                 // photos.
-                this.downloadAlbum = ParseAlbumSettingString(args.Result.ToString());
+                this.downloadAlbum = ParseAlbumSettingString(args.Result);
                 // An album already in the database is reused as is, so its artist and photos are
                 // neither parsed nor added again.
                 Album dbAlbum = App.MainPageViewModel.GetAlbumByAlbumId(downloadAlbum.AlbumId);
@@ -69,7 +69,7 @@ namespace BeautyAttention.Controllers
                 {
                     App.MainPageViewModel.AddAlbum(downloadAlbum);
 
-                    Artist artist = ParseArtistSettingString(args.Result.ToString());
+                    Artist artist = ParseArtistSettingString(args.Result);
                     // An artist already stored is reused so that two albums by one artist share a
                     // single artist row.
                     downloadAlbum.AlbumArtist = App.MainPageViewModel.GetArtistByArtistId(artist.ArtistId);
@@ -79,7 +79,7 @@ namespace BeautyAttention.Controllers
                         downloadAlbum.AlbumArtist = artist;
                     }
                     
-                    List<Photo> photoList = ParsePhotoSettingString(args.Result.ToString());
+                    List<Photo> photoList = ParsePhotoSettingString(args.Result);
                     foreach (Photo photo in photoList)
                     {
                         App.MainPageViewModel.AddPhoto(photo);
@@ -94,13 +94,13 @@ namespace BeautyAttention.Controllers
 
                 // Each image is fetched only when its file is missing, so later opens of the same
                 // album use the cached copies.
-                string artistThumbPath = string.Format("Artists/{0}/artistThumb.jpg", downloadAlbum.ArtistId.ToString());
+                string artistThumbPath = string.Format("Artists/{0}/artistThumb.jpg", downloadAlbum.ArtistId);
                 if (!storageFile.FileExists(artistThumbPath))
                 {
                     DownloadFileToIsoStorage(downloadAlbum.AlbumArtist.PhotoImgLink, artistThumbPath, null, null);
                 }
 
-                string albumThumbPath = string.Format("Photos/{0}/albumThumb.jpg", downloadAlbum.AlbumId.ToString());
+                string albumThumbPath = string.Format("Photos/{0}/albumThumb.jpg", downloadAlbum.AlbumId);
                 if (!storageFile.FileExists(albumThumbPath))
                 {
                     DownloadFileToIsoStorage(downloadAlbum.PreviewImgThumbLink, albumThumbPath, null, null);
@@ -109,7 +109,7 @@ namespace BeautyAttention.Controllers
                 // Only the cover download is given the success callback, so when the cover is
                 // missing the caller is notified after it is saved, not when the thumbnails
                 // finish.
-                string albumCoverPath = string.Format("Photos/{0}/cover.jpg", downloadAlbum.AlbumId.ToString());
+                string albumCoverPath = string.Format("Photos/{0}/cover.jpg", downloadAlbum.AlbumId);
                 if (!storageFile.FileExists(albumCoverPath))
                 {
                     DownloadFileToIsoStorage(downloadAlbum.BackgroundImgLink, albumCoverPath, downloadSuccessCallback, null);
@@ -185,10 +185,10 @@ namespace BeautyAttention.Controllers
                             BackgroundImgLink = xmlAlbumSetting.Element("backgroundImgLink").Value,
                             PreviewImgLink = xmlAlbumSetting.Element("previewImgLink").Value,
                             PreviewImgThumbLink = xmlAlbumSetting.Element("previewImgThumbLink").Value,
-                            PubDate = DateTime.Parse(xmlAlbumSetting.Element("pubDate").Value.ToString()),
+                            PubDate = DateTime.Parse(xmlAlbumSetting.Element("pubDate").Value),
                             BackgroundImgFilePath = "Photos/" + xmlAlbumSetting.Element("id").Value + "/cover.jpg",
                             AlbumFileSize = xmlAlbumSetting.Element("albumFileSize").Value,
-                            IsDarkTheme = xmlAlbumSetting.Element("isDarkTheme").Value == "True" ? true : false
+                            IsDarkTheme = xmlAlbumSetting.Element("isDarkTheme").Value == "True"
                         };
             return query.ToArray()[0];
         }
@@ -206,8 +206,7 @@ namespace BeautyAttention.Controllers
                             OriginalFilePath = xmlPhotoSetting.Element("originalFilePath").Value,
                             ThumbFilePath = xmlPhotoSetting.Element("thumbFilePath").Value
                         };
-            List<Photo> photoList = query.ToList();
-            return photoList;
+            return query.ToList();
         }
 
         /// <summary>
@@ -273,10 +272,9 @@ namespace BeautyAttention.Controllers
                 return null;
             }
 
-            string reqUrl = weblink;
             // The link is escaped first so spaces and other unsafe characters in the address do
             // not break the Uri.
-            Uri transferUri = new Uri(Uri.EscapeUriString(reqUrl), UriKind.RelativeOrAbsolute);
+            Uri transferUri = new Uri(Uri.EscapeUriString(weblink), UriKind.RelativeOrAbsolute);
             BackgroundTransferRequest newTransferRequest = new BackgroundTransferRequest(transferUri);
 
             newTransferRequest.Method = "GET";
@@ -287,7 +285,7 @@ namespace BeautyAttention.Controllers
 
             // The file name is the part of the link after the last slash, e.g.
             // .../files/album12.zip gives album12.zip.
-            string downloadPath = reqUrl.Substring(reqUrl.LastIndexOf("/") + 1);
+            string downloadPath = weblink.Substring(weblink.LastIndexOf("/") + 1);
 
             // Background transfers can only write under shared/transfers in isolated storage.
             Uri downloadFileUri = new Uri("shared/transfers/" + downloadPath, UriKind.RelativeOrAbsolute);

@@ -340,8 +340,7 @@ namespace BeautyAttention.Models
                 // PreviewImgThumbLink must be a non-null absolute URI, or the Uri constructor
                 // throws while the binding reads this property.
                 Uri imgUri = new Uri(PreviewImgThumbLink);
-                BitmapImage bitmap = new BitmapImage(imgUri);
-                return bitmap;
+                return new BitmapImage(imgUri);
             }
         }
 

@@ -73,7 +73,7 @@ namespace BeautyAttention.ViewModels
 
                 // The whole collection is replaced rather than changed in place, which raises one
                 // change event for the list.
-                this.OnlineAlbumList = new ObservableCollection<Album>(ParseAlbumSettingString(args.Result.ToString()));
+                this.OnlineAlbumList = new ObservableCollection<Album>(ParseAlbumSettingString(args.Result));
             };
 
             wc.DownloadStringAsync(new Uri("http://app.photofeed.example/beauty/album/all/"));
@@ -97,7 +97,7 @@ namespace BeautyAttention.ViewModels
                             AlbumId = Int32.Parse(xmlAlbumSetting.Element("id").Value),
                             ArtistId = Int32.Parse(xmlAlbumSetting.Element("artist_id").Value),
                             PreviewImgThumbLink = xmlAlbumSetting.Element("previewImgThumbLink").Value,
-                            PubDate = DateTime.Parse(xmlAlbumSetting.Element("pubDate").Value.ToString()),
+                            PubDate = DateTime.Parse(xmlAlbumSetting.Element("pubDate").Value),
                             AlbumArtist = new Artist()
                             {
                                 ArtistId = Int32.Parse(xmlAlbumSetting.Element("artist_id").Value),

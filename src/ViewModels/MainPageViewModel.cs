@@ -70,17 +70,13 @@ namespace BeautyAttention.ViewModels
 
         public List<Album> GetDownloadedAlbumList()
         {
-            List<Album> albumListResults = null;
-
             var q = from _album in appDB.Albums
                     join _artist in appDB.Artists on _album.ArtistId equals _artist.ArtistId
                     where _album.AlbumDownloaded == true
                     orderby _album.PubDate descending
                     select (_album.SetAlbumArtist(_artist));
 
-            albumListResults = q.ToList();
-
-            return albumListResults;
+            return q.ToList();
         }
 
         public Album GetAlbumByRequestId(string requestId)

@@ -76,8 +76,7 @@ namespace BeautyAttention.ViewModels
             {
                 // Stored paths are relative to isolated storage, so RelativeOrAbsolute accepts
                 // them without a scheme.
-                Uri ImageUri = new Uri(PhotoList[SelectedIndex].OriginalFilePath, UriKind.RelativeOrAbsolute); 
-                return ImageUri;
+                return new Uri(PhotoList[SelectedIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
             }
         }
 
@@ -96,8 +95,7 @@ namespace BeautyAttention.ViewModels
                 {
                     photoIndex = SelectedIndex + 1;
                 }
-                Uri ImageUri = new Uri(PhotoList[photoIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
-                return ImageUri;
+                return new Uri(PhotoList[photoIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
             }
         }
 
@@ -114,8 +112,7 @@ namespace BeautyAttention.ViewModels
                 {
                     photoIndex = SelectedIndex - 1;
                 }
-                Uri ImageUri = new Uri(PhotoList[photoIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
-                return ImageUri;
+                return new Uri(PhotoList[photoIndex].OriginalFilePath, UriKind.RelativeOrAbsolute);
             }
         }
 
