@@ -8,7 +8,6 @@ using Microsoft.Phone.BackgroundTransfer;
 using BeautyAttention.Utilities;
 using BeautyAttention.Models;
 using System.IO.IsolatedStorage;
-using System.Collections.Generic;
 
 namespace BeautyAttention
 {
@@ -166,7 +165,7 @@ namespace BeautyAttention
                             // the next visit.
                             RemoveTransferRequest(transfer.RequestId);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                     }

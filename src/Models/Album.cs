@@ -405,7 +405,7 @@ namespace BeautyAttention.Models
                 {
                     PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }
